@@ -555,8 +555,8 @@ public class CameraController : LittleMissBehaviour
         if (LevelState.Instance.lostLevel)
         {
             float dist = Vector2.Distance(camera.transform.position, defaultPos);
-            float time = Mathf.Lerp(2f, 3f, dist / 15f);
-            camera.transform.position = Vector3.SmoothDamp(camera.transform.position, defaultPos, ref moveVelocity, time);
+            float timeMove = Mathf.Lerp(2f, 3f, dist / 15f);
+            camera.transform.position = Vector3.SmoothDamp(camera.transform.position, defaultPos, ref moveVelocity, timeMove);
 
             float distZoom = Mathf.Abs(camera.orthographicSize - defaultSize);
             float timeZoom = Mathf.Lerp(2f, 1f, distZoom / 3f);

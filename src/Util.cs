@@ -261,7 +261,7 @@ public static class Util
         return Cointoss() ? -1: 1;
     }
 
-    public static bool Approximately(float a, float b, float epsilon)
+    public static bool Approximately(float a, float b, float epsilon = 0.01f)
     {
         return Mathf.Abs(a - b) <= epsilon;
     }
@@ -488,7 +488,7 @@ public static class Util
         return false;
     }
 
-    public static Color SetAlpha(Color color, float alpha)
+    public static Color SetAlpha(this Color color, float alpha)
     {
         Color newColor = color;
         newColor.a = alpha;

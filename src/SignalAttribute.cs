@@ -1,0 +1,7 @@
+/// <summary>
+/// Marks the methods that a Signal may name.
+/// </summary>
+[System.AttributeUsage(System.AttributeTargets.Method)]
+public class SignalAttribute : System.Attribute
+{
+}
