@@ -67,12 +67,12 @@ public class Level
         rock.gameObject.AddComponent<RockNode>();
         rock.isDynamic = true;
         rock.repelBufferDist = 0.6f;
-        ceiling = MakeObstacle("Ceiling", new Vector3(0, 5.5f, 0), SHAPE.LINE);
-        ceiling.gameObject.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(-6, 0), new Vector2(6, 0) };
+        ceiling = MakeObstacle("Ceiling", new Vector3(0, 4.6f, 0), SHAPE.LINE);
+        ceiling.gameObject.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(-12, 0), new Vector2(12, 0) };
         ceiling.strongRepel = true;
         ceiling.repelBufferDist = 0.8f;
-        wall = MakeObstacle("Wall", new Vector3(-2.2f, 3, 0), SHAPE.RECT);
-        wall.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 5);
+        wall = MakeObstacle("Wall", new Vector3(-1.7f, 2, 0), SHAPE.RECT);
+        wall.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 3);
         wall.reflectOnContact = true;
         wall.breakOnContact = false;
         wall.repelBufferDist = 0.5f;
@@ -92,7 +92,7 @@ public class Level
         levelState.camController = camera.GetComponent<CameraController>();
         levelState.zones = new List<Zone> { zone };
         levelState.starsScore = starsScore;
-        levelState.goalFruitScore = 40;
+        levelState.goalFruitScore = 60;
         levelState.isGround = true;
         levelState.isTrailer = levelState.isCutscene = trailer;
         levelState.fruitClips = new[] { Clip("bloom0"), Clip("bloom1"), Clip("bloom2") };

@@ -36,16 +36,22 @@ public static class Program
         bool trailer = args.Contains("--trailer");
         string path = args.FirstOrDefault(a => a != "--trailer");
         string[] lines = path == null ? builtInScript : File.ReadAllLines(path);
-        Run(Level.Build(trailer), lines, System.Console.Out);
+        Level level = Level.Build(trailer);
+        System.Console.WriteLine("level " + Application.loadedLevelName + (GameState.Instance.HasFinishedGame() ? ", game finished" : ""));
+        Run(level, lines, System.Console.Out);
     }
 
+    /// <summary>
+    /// Plays the lines, whose times count from the level's start, until the end line, or until 10 s
+    /// after the last line.
+    /// </summary>
     public static void Run(Level level, string[] lines, TextWriter output)
     {
         List<Step> steps = Parse(lines, output);
         int endIndex = steps.FindIndex(s => s.verb == "end");
-        float end = endIndex >= 0 ? steps[endIndex].time : (steps.Count > 0 ? steps[steps.Count - 1].time : 0) + RUN_AFTER_LAST_LINE;
+        float end = endIndex >= 0 ? steps[endIndex].time : (steps.Count > 0 ? steps[steps.Count - 1].time : Time.time) + RUN_AFTER_LAST_LINE;
         int next = 0;
-        for (int frame = 1; frame <= Mathf.RoundToInt(end * FRAMES_PER_SECOND); frame++)
+        for (int frame = Time.frameCount + 1; frame <= Mathf.RoundToInt(end * FRAMES_PER_SECOND); frame++)
         {
             float now = frame / (float)FRAMES_PER_SECOND;
             var applied = new List<string>();

@@ -6,7 +6,7 @@ using UnityEngine;
 public static class PruneUtil
 {
 	// A look-ahead test reaches this far past the tip, so a branch turns before it touches.
-	private const float LOOK_AHEAD_DIST = 0.15f;
+	private const float LOOK_AHEAD_DIST = 0.4f;
 
 	public static bool IsInside(Collider2D collider, Vector2 point)
 	{

@@ -471,7 +471,8 @@ public class TreeBranch : LittleMissBehaviour
 	}
 
 	/// <summary>
-	/// The branch breaks, and what grows beyond it with it: they stop, die and lose their flowers.
+	/// The branch breaks off, and what grows beyond it with it: they stop, lose their flowers and
+	/// decay.
 	/// </summary>
 	public void HitObstacle()
 	{
@@ -479,24 +480,10 @@ public class TreeBranch : LittleMissBehaviour
 		{
 			return;
 		}
-		Break();
+		DecaySubtree();
 		if (parms.branchBreakClips.Length > 0)
 		{
 			tree.player.PlayOneShot(parms.branchBreakClips[Random.Range(0, parms.branchBreakClips.Length)]);
-		}
-	}
-
-	void Break()
-	{
-		Stop();
-		dead = true;
-		foreach (Fruit fruit in myFruit.ToArray())
-		{
-			fruit.Lose();
-		}
-		foreach (TreeBranch child in directChildren)
-		{
-			child.Break();
 		}
 	}
 
@@ -513,6 +500,7 @@ public class TreeBranch : LittleMissBehaviour
 		}
 		reflectionObstacle = obstacle;
 		TurnToward(obstacle.GetReflectVector(GetEndPos(), containerTransform.up));
+
 	}
 
 	public bool IsReflecting()

@@ -39,13 +39,13 @@ public class Zone : LittleMissBehaviour
 	}
 
 	/// <summary>
-	/// The oldest tree the player planted here that still stands.
+	/// The oldest tree the player planted here that has not gone back to its pool.
 	/// </summary>
 	public Tree GetPlantedTree()
 	{
 		foreach (Tree tree in GameState.Instance.trees)
 		{
-			if (tree.GetZone() == this && tree.IsPlanted() && tree.IsPlayerPlanted() && !tree.isDecaying)
+			if (tree.GetZone() == this && tree.IsPlanted() && tree.IsPlayerPlanted())
 			{
 				return tree;
 			}
