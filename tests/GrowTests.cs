@@ -20,15 +20,22 @@ public class GrowTests
     }
 
     [Fact]
-    public void AReleaseToTheRightLeansTheTreeRight()
+    public void AReleaseToTheRightLeansTheTreeAndItsArrowRight()
     {
-        float[] meanTipX = new float[2];
+        float[] meanTipX = new float[2], arrowLean = new float[2];
         for (int i = 0; i < 2; i++)
         {
             Level level = Run.Level();
-            Run.Until(level, 12, Run.Plant(1, 0, -0.2f, i * 1.5f));
+            string[] plant = Run.Plant(1, 0, -0.2f, i * 1.5f);
+            Run.Until(level, 1.5f, plant.Take(3).ToArray());
+            Transform arrow = GameGUI.Instance.treenglishEffect;
+            Assert.True(arrow.gameObject.activeSelf);
+            arrowLean[i] = Mathf.DeltaAngle(0, arrow.eulerAngles.z);
+            Run.Until(level, 12, plant.Skip(3).ToArray());
+            Assert.False(arrow.gameObject.activeSelf);
             meanTipX[i] = Run.AllBranches().Average(b => b.GetEndPos().x);
         }
+        Assert.True(arrowLean[1] < arrowLean[0]);
         Assert.True(meanTipX[1] > meanTipX[0] + 0.5f);
     }
 
@@ -79,6 +86,16 @@ public class GrowTests
     {
         string[] script = Run.Plant(1, 0.5f).Concat(Run.Swipe(9, -2, 2, 2, 2.5f)).Append("14 end").ToArray();
         Assert.Equal(Run.Script(Run.Level(), script), Run.Script(Run.Level(), script));
+    }
+
+    [Fact]
+    public void ATreeTallerThanThirteenUnitsUnlocksTheTallTreeAchievement()
+    {
+        Level level = Run.Level();
+        level.ceiling.gameObject.SetActive(false);
+        level.gameState.perChapterTreeParms[0].branchParms.branchLengths = AnimationCurve.Constant(0, 1, 3);
+        Run.Until(level, 20, Run.Plant(1, 0));
+        Assert.Equal(100, Social.reported["tall_tree"]);
     }
 
     [Fact]
