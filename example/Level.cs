@@ -193,7 +193,7 @@ public class Level
 
     void MakeLink()
     {
-        link = Add("Link", scene, new Vector3(0, -1.2f, 0)).AddComponent<TextURL>();
+        link = Add("Link", scene, new Vector3(0, -1.2f, -1)).AddComponent<TextURL>();
         link.gameObject.AddComponent<GUIText>().text = "example.org/credits";
         link.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2, 0.4f);
         link.url = "https://example.org/credits";

@@ -33,6 +33,23 @@ public class PruneTests
     }
 
     [Fact]
+    public void CutFlowersFlyToTheReserveFlowersThatTakeTheirPlace()
+    {
+        Level level = Run.Level();
+        Run.Until(level, 14.2f, Run.Plant(1, 0).Concat(Run.Swipe(14, -3, 3.3f, 3, 3.3f)).ToArray());
+        int flying = 0;
+        for (int i = 0; i < 20; i++)
+        {
+            Run.Until(level, Time.time + 0.1f);
+            flying = Mathf.Max(flying, Object.FindObjectsOfType<FruitRedistEffect>().Length);
+        }
+        Assert.True(flying > 0);
+        Assert.Empty(Object.FindObjectsOfType<FruitRedistEffect>());
+        Fruit reserve = Run.AllBranches().SelectMany(b => b.myFruit).First(f => f.IsReserve());
+        Assert.All(reserve.petals, p => Assert.True(p.color.b > p.color.r));
+    }
+
+    [Fact]
     public void ReachingTheGoalWinsBlinksTheFlowersBlowsThemToTheStarsAndPlaysTheOutro()
     {
         PlayerPrefs.path = Path.GetTempFileName();

@@ -165,14 +165,15 @@ namespace UnityEngine
 
         public static Collider2D OverlapPoint(Vector2 point)
         {
+            Collider2D found = null;
             foreach (Collider2D c in Collider2D.all)
             {
-                if (c.isActiveAndEnabled && c.OverlapPoint(point))
+                if (c.isActiveAndEnabled && c.OverlapPoint(point) && (found == null || c.transform.position.z < found.transform.position.z))
                 {
-                    return c;
+                    found = c;
                 }
             }
-            return null;
+            return found;
         }
     }
 }
