@@ -42,18 +42,8 @@ public class LTDescr
         passed += dt;
         float p = time <= 0 ? 1 : Mathf.Clamp01(passed / time);
         done = p >= 1;
-        apply(curve != null ? curve.Evaluate(p) : done ? 1 : Ease(p));
+        apply(curve != null ? curve.Evaluate(p) : done ? 1 : iTween.Ease((iTween.EaseType)type, p));
     }
-
-    float Ease(float t) => type switch
-    {
-        LeanTweenType.easeInQuad => t * t,
-        LeanTweenType.easeInOutQuad => t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t),
-        LeanTweenType.easeInSine => 1 - Mathf.Cos(t * Mathf.PI / 2),
-        LeanTweenType.easeOutSine => Mathf.Sin(t * Mathf.PI / 2),
-        LeanTweenType.easeInOutSine => (1 - Mathf.Cos(t * Mathf.PI)) / 2,
-        _ => t
-    };
 }
 
 public static class LeanTween

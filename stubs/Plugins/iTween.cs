@@ -159,7 +159,8 @@ public class iTween : MonoBehaviour
 
     static float Lerp(float a, float b, float t) => t == 1 ? b : a + (b - a) * t;
 
-    static float Ease(EaseType type, float t) => type switch
+    // LeanTweenType lists the same eases in the same order, so LeanTween shares these.
+    internal static float Ease(EaseType type, float t) => type switch
     {
         EaseType.easeInQuad => t * t,
         EaseType.easeInOutQuad => t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t),

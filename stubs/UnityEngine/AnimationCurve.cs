@@ -1,5 +1,6 @@
 // Stand-in for Unity's Keyframe and AnimationCurve: keyed values evaluated by cubic Hermite interpolation.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -41,20 +42,8 @@ namespace UnityEngine
         public Keyframe[] keys
         {
             get => (Keyframe[])m_Keys.Clone();
-            set
-            {
-                Keyframe[] sorted = value == null ? Array.Empty<Keyframe>() : (Keyframe[])value.Clone();
-                int[] order = new int[sorted.Length];
-                for (int i = 0; i < order.Length; i++)
-                {
-                    order[i] = i;
-                }
-                Array.Sort(order, (i, j) => sorted[i].time != sorted[j].time ? sorted[i].time.CompareTo(sorted[j].time) : i.CompareTo(j));
-                m_Keys = Array.ConvertAll(order, i => sorted[i]);
-            }
+            set => m_Keys = value.OrderBy(k => k.time).ToArray();
         }
-
-        public int length => m_Keys.Length;
 
         public float Evaluate(float time)
         {
@@ -85,11 +74,6 @@ namespace UnityEngine
             {
                 return k1.value;
             }
-            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent))
-            {
-                return k0.value;
-            }
-
             float s = (time - k0.time) / dt;
             float s2 = s * s;
             float s3 = s2 * s;
@@ -102,20 +86,11 @@ namespace UnityEngine
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
             float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
         }
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
             new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            timeStart == timeEnd
-                ? new AnimationCurve(new Keyframe(timeStart, valueStart))
-                : new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
     }
 }

@@ -51,8 +51,7 @@ namespace UnityEngine
             m_Center = min + m_Extents;
         }
 
-        public void Expand(float amount) => Expand(new Vector3(amount, amount, amount));
-        public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
+        public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
 
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
 
@@ -78,7 +77,7 @@ namespace UnityEngine
                 && point.z >= lo.z && point.z <= hi.z;
         }
 
-        public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
+        Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
 
         public float SqrDistance(Vector3 point) => (point - ClosestPoint(point)).sqrMagnitude;
     }

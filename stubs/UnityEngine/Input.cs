@@ -25,8 +25,6 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) => touches[index];
 
-        public static bool GetMouseButton(int button) => button == 0 && mouseDown;
-
         public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown && !mouseWasDown;
 
         public static void SetTouch(int fingerId, Vector2 position, TouchPhase phase)

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -56,7 +56,6 @@ namespace UnityEngine
                 }
                 return new Vector3(NormalizeAngle(ax), NormalizeAngle(ay), NormalizeAngle(az));
             }
-            set => this = Euler(value);
         }
 
         private static float NormalizeAngle(double radians)
@@ -68,8 +67,6 @@ namespace UnityEngine
             }
             return degrees < 1e-4 || degrees > 360.0 - 1e-4 ? 0f : (float)degrees;
         }
-
-        private static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -84,9 +81,6 @@ namespace UnityEngine
             return point + rotation.w * t + Vector3.Cross(u, t);
         }
 
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
         public static Quaternion Inverse(Quaternion rotation)
         {
             float sqrNorm = Dot(rotation, rotation);
@@ -97,6 +91,8 @@ namespace UnityEngine
             float inv = 1f / sqrNorm;
             return new Quaternion(-rotation.x * inv, -rotation.y * inv, -rotation.z * inv, rotation.w * inv);
         }
+
+        static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
@@ -137,10 +133,5 @@ namespace UnityEngine
             float inv = 1f / MathF.Sqrt(Dot(q, q));
             return new Quaternion(q.x * inv, q.y * inv, q.z * inv, q.w * inv);
         }
-
-        public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => FormattableString.Invariant($"({x:F5}, {y:F5}, {z:F5}, {w:F5})");
     }
 }

@@ -51,15 +51,5 @@ namespace UnityEngine
             uint span = (uint)((long)max - min);
             return (int)(min + (long)(NextUInt() % span));
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * 2f * Mathf.PI;
-                float radius = Mathf.Sqrt(value);
-                return new Vector2(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle));
-            }
-        }
     }
 }
