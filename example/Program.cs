@@ -17,10 +17,10 @@ public static class Program
         "1.2 move 0 0.1 0.5",
         "1.4 move 0 0.3 1",
         "1.6 up 0 0.3 1",
-        "16 down 0 -2.5 2",
-        "16.1 move 0 2.5 2",
-        "16.2 up 0 2.5 2",
-        "20 end",
+        "7.0 down 1 -1 1.6",
+        "7.1 move 1 0.1 1.6",
+        "7.2 up 1 0.1 1.6",
+        "28 end",
     };
 
     struct Step

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -52,7 +51,7 @@ public class PruneTests
     [Fact]
     public void ReachingTheGoalWinsBlinksTheFlowersBlowsThemToTheStarsAndPlaysTheOutro()
     {
-        PlayerPrefs.path = Path.GetTempFileName();
+        Run.FreshPrefs("garden-tests-won.txt");
         Level level = Run.Level();
         Assert.False(GameState.Instance.HasFinishedGame());
         Run.Until(level, 12, Run.Plant(1, 0));

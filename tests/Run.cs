@@ -14,7 +14,13 @@ public static class Run
 {
     static Run()
     {
-        PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "garden-tests-" + System.Guid.NewGuid() + ".txt");
+        FreshPrefs("garden-tests.txt");
+    }
+
+    public static void FreshPrefs(string name)
+    {
+        PlayerPrefs.path = Path.Combine(Path.GetTempPath(), name);
+        File.Delete(PlayerPrefs.path);
     }
 
     public static Level Level(bool trailer = false)
