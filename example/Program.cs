@@ -159,11 +159,12 @@ public static class Program
         Transform cam = level.camera.transform;
         return string.Format(CultureInfo.InvariantCulture,
             "{0,6:0.00}s trees {1} branches {2} depth {3} flowers {4} score {5} cuts {6} {7} | camera {8:0.00} {9:0.00} size {10:0.00}"
-            + " | seeds {11} {12} | petals {13} | rock {14:0.00} {15:0.00} | lever {16:0} focus {17:0.00} | underline {18}",
+            + " | seeds {11} {12} | tips x {13:0.00} | reserve {14} | petals {15} | rock {16:0.00} {17:0.00} | lever {18:0} focus {19:0.00} | underline {20}",
             now, trees.Count, branches.Count, branches.Count == 0 ? 0 : branches.Max(b => b.depth), trees.Sum(t => t.currentFruitTotal),
             level.player.fruitScore, level.player.GetNumCuts(), state, cam.position.x, cam.position.y, level.camera.orthographicSize,
-            level.zone.seeds, level.treeNode.seeds, level.starsScore.stars.Sum(s => s.petals), level.rock.transform.position.x,
-            level.rock.transform.position.y, Mathf.DeltaAngle(0, level.leverSwitch.lever.localEulerAngles.z), level.focusPoint.focusRatio,
-            level.link.underline.enabled ? "on" : "off");
+            level.zone.seeds, level.treeNode.seeds, branches.Count == 0 ? 0 : branches.Average(b => b.GetEndPos().x),
+            branches.SelectMany(b => b.myFruit).Count(f => f.IsReserve()), level.starsScore.stars.Sum(s => s.petals),
+            level.rock.transform.position.x, level.rock.transform.position.y, Mathf.DeltaAngle(0, level.leverSwitch.lever.localEulerAngles.z),
+            level.focusPoint.focusRatio, level.link.underline.enabled ? "on" : "off");
     }
 }
