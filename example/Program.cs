@@ -151,6 +151,15 @@ public static class Program
         return false;
     }
 
+    /// <summary>
+    /// A decaying tree's flowers are lost one by one after it has cleared its count, so its count
+    /// no longer tells its flowers.
+    /// </summary>
+    static bool Standing(Tree tree)
+    {
+        return !tree.isDecaying && !(tree.trunkBranch != null && tree.trunkBranch.recycled);
+    }
+
     public static string Status(Level level, float now)
     {
         List<Tree> trees = GameState.Instance.trees;
@@ -160,7 +169,7 @@ public static class Program
         return string.Format(CultureInfo.InvariantCulture,
             "{0,6:0.00}s trees {1} branches {2} depth {3} flowers {4} score {5} cuts {6} {7} | camera {8:0.00} {9:0.00} size {10:0.00}"
             + " | seeds {11} {12} | tips x {13:0.00} | reserve {14} | petals {15} | rock {16:0.00} {17:0.00} | lever {18:0} focus {19:0.00} | underline {20}",
-            now, trees.Count, branches.Count, branches.Count == 0 ? 0 : branches.Max(b => b.depth), trees.Sum(t => t.currentFruitTotal),
+            now, trees.Count, branches.Count, branches.Count == 0 ? 0 : branches.Max(b => b.depth), trees.Where(Standing).Sum(t => t.currentFruitTotal),
             level.player.fruitScore, level.player.GetNumCuts(), state, cam.position.x, cam.position.y, level.camera.orthographicSize,
             level.zone.seeds, level.treeNode.seeds, branches.Count == 0 ? 0 : branches.Average(b => b.GetEndPos().x),
             branches.SelectMany(b => b.myFruit).Count(f => f.IsReserve()), level.starsScore.stars.Sum(s => s.petals),
