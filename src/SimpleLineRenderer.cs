@@ -1,8 +1,7 @@
+// Stand-in for the game's renderer of in-game debug lines: there is nothing to draw on here, so it
+// is only the switch that the camera turns off.
 using UnityEngine;
 
-/// <summary>
-/// Renders the in-game debug lines; the camera keeps it switched off.
-/// </summary>
 public class SimpleLineRenderer : MonoBehaviour
 {
 }
