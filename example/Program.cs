@@ -152,8 +152,8 @@ public static class Program
     }
 
     /// <summary>
-    /// A decaying tree's flowers are lost one by one after it has cleared its count, so its count
-    /// no longer tells its flowers.
+    /// A decaying tree clears its flower count, then loses its flowers one by one; only trees that
+    /// stand are counted.
     /// </summary>
     static bool Standing(Tree tree)
     {

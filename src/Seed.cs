@@ -15,6 +15,7 @@ public class Seed : LittleMissBehaviour
 	private Zone zone;
 	private TreeNode treeNode;
 	private Vector3 defaultScale;
+	private bool decayedTree;
 
 	void Awake()
 	{
@@ -32,6 +33,7 @@ public class Seed : LittleMissBehaviour
 		ShowKernel();
 		fingerPos = pos;
 		isDragging = true;
+		decayedTree = false;
 		tree = GameState.Instance.player.treePrefab.Spawn(pos, Quaternion.identity);
 		if (treeNode != null)
 		{
@@ -76,14 +78,20 @@ public class Seed : LittleMissBehaviour
 	}
 
 	/// <summary>
-	/// With no seed left where this one is planted, the oldest tree there decays to make room.
+	/// With no seed left where this one is planted, the oldest tree there decays to make room;
+	/// once a planting, however often its trunk breaks through.
 	/// </summary>
 	public void DecayTree()
 	{
+		if (decayedTree)
+		{
+			return;
+		}
+		decayedTree = true;
 		Tree oldTree = null;
 		if (treeNode != null && !treeNode.AvailableSeeds())
 		{
-			oldTree = treeNode.trees.Find(t => t != tree);
+			oldTree = treeNode.trees.Find(t => t != tree && !t.isDecaying);
 		}
 		else if (zone != null && !zone.AvailableSeeds())
 		{

@@ -476,6 +476,10 @@ public class Tree : LittleMissBehaviour
 	{
 		this.placementMode = false;
 		this.StopAllCoroutines();
+		if (trunkBranch != null)
+		{
+			trunkBranch.RecycleMe();
+		}
 		RecycleMe_Internal(false);
 	}
 

@@ -42,7 +42,7 @@ public class TreeBranch : LittleMissBehaviour
 	private float width, startWidth, targetWidth;
 	private float growthTime, thickenTime, growTimer;
 	private int numChildren;
-	private bool dead, isMiniBranch, bornFruit;
+	private bool dead, decaying, isMiniBranch, bornFruit;
 	private Vector2 swipePower;
 	private float swipeEndTime;
 	private Obstacle reflectionObstacle;
@@ -66,7 +66,7 @@ public class TreeBranch : LittleMissBehaviour
 		fruitParms = tree.parms.fruitParms;
 		directChildren.Clear();
 		myFruit.Clear();
-		recycled = dead = bornFruit = infected = boosted = false;
+		recycled = dead = decaying = bornFruit = infected = boosted = false;
 		numChildren = 0;
 		reflectionObstacle = null;
 		visual.enabled = true;
@@ -210,13 +210,32 @@ public class TreeBranch : LittleMissBehaviour
 		Turn(Mathf.DeltaAngle(Util.VectorToAngle(containerTransform.up), Util.VectorToAngle(direction)));
 	}
 
+	/// <summary>
+	/// All random choices are drawn from the branch's own seed first, as blooming reseeds the
+	/// generator.
+	/// </summary>
 	void FinishGrowing()
 	{
 		currentlyGrowing = false;
 		tree.SetRandomSeed(this, 1);
+		bool bearsFruit = IsFruitDepth(depth) || (isMiniBranch && Random.value < parms.miniBranchFruitChance);
+		int miniBranches = 0;
+		bool splits = !isMiniBranch && length >= parms.minLengthToSplit;
+		if (splits && depth < tree.maxDepth)
+		{
+			numChildren = Random.value < parms.chanceSkipBranch.Evaluate(GetDepthRatio()) ? 1 : 2;
+		}
+		for (int i = 0; splits && depth >= parms.miniBranchMinDepth && i < parms.maxMiniBranchesPerBranch; i++)
+		{
+			miniBranches += Random.value < parms.miniBranchChance ? 1 : 0;
+		}
+		for (int i = 0; i < numChildren + miniBranches; i++)
+		{
+			SpawnChild(i >= numChildren);
+		}
 		if (tree.IsFruitTree() && length >= fruitParms.minLengthToSpawnFruit)
 		{
-			if (IsFruitDepth(depth) || (isMiniBranch && Random.value < parms.miniBranchFruitChance))
+			if (bearsFruit)
 			{
 				SpawnFruit(length, false);
 				bornFruit = true;
@@ -224,28 +243,6 @@ public class TreeBranch : LittleMissBehaviour
 			if (IsFruitDepth(depth) && tree.FruitReserveRemove(1))
 			{
 				SpawnFruit(length * 0.5f, true);
-			}
-		}
-		if (isMiniBranch || length < parms.minLengthToSplit)
-		{
-			return;
-		}
-		if (depth < tree.maxDepth)
-		{
-			numChildren = Random.value < parms.chanceSkipBranch.Evaluate(GetDepthRatio()) ? 1 : 2;
-			for (int i = 0; i < numChildren; i++)
-			{
-				SpawnChild(false);
-			}
-		}
-		if (depth >= parms.miniBranchMinDepth)
-		{
-			for (int i = 0; i < parms.maxMiniBranchesPerBranch; i++)
-			{
-				if (Random.value < parms.miniBranchChance)
-				{
-					SpawnChild(true);
-				}
 			}
 		}
 	}
@@ -336,7 +333,7 @@ public class TreeBranch : LittleMissBehaviour
 	public void Decay(float time)
 	{
 		Stop();
-		dead = true;
+		dead = decaying = true;
 		foreach (Fruit fruit in myFruit.ToArray())
 		{
 			fruit.Lose();
@@ -354,6 +351,7 @@ public class TreeBranch : LittleMissBehaviour
 			UpdateVisual();
 			yield return null;
 		}
+		decaying = false;
 		RecycleMe();
 	}
 
@@ -383,11 +381,12 @@ public class TreeBranch : LittleMissBehaviour
 	}
 
 	/// <summary>
-	/// Returns this branch and everything beyond it to their pools.
+	/// Returns this branch and everything beyond it to their pools; a decaying branch goes once
+	/// its decay is over.
 	/// </summary>
 	public void RecycleMe()
 	{
-		if (recycled)
+		if (recycled || decaying)
 		{
 			return;
 		}

@@ -39,18 +39,19 @@ public class Zone : LittleMissBehaviour
 	}
 
 	/// <summary>
-	/// The oldest tree the player planted here that has not gone back to its pool.
+	/// The oldest tree the player planted here that is not decaying.
 	/// </summary>
 	public Tree GetPlantedTree()
 	{
+		Tree oldest = null;
 		foreach (Tree tree in GameState.Instance.trees)
 		{
-			if (tree.GetZone() == this && tree.IsPlanted() && tree.IsPlayerPlanted())
+			if (tree.GetZone() == this && tree.IsPlanted() && tree.IsPlayerPlanted() && !tree.isDecaying && (oldest == null || tree.startTime < oldest.startTime))
 			{
-				return tree;
+				oldest = tree;
 			}
 		}
-		return null;
+		return oldest;
 	}
 
 	public void Plant(Tree tree)

@@ -11,35 +11,34 @@ public class ObstacleTests
     }
 
     [Fact]
-    public void ATreeUnderTheRockGrowsAroundIt()
+    public void ATreeUnderTheRockTurnsAwayFromItAndBreaksWhereItReachesIt()
     {
-        int[] inside = new int[2];
-        for (int i = 0; i < 2; i++)
+        int[] inside = new int[3], broken = new int[3], touching = new int[3];
+        for (int i = 0; i < 3; i++)
         {
             Level level = Run.Level();
-            level.rock.gameObject.SetActive(i == 1);
-            Run.Until(level, 25, Run.Plant(1, 1.4f));
+            level.rock.gameObject.SetActive(i > 0);
+            level.rock.shouldAvoid = i == 1;
+            var dead = new HashSet<TreeBranch>();
+            Run.Until(level, 2, Run.Plant(1, 1.4f));
+            while (Time.time < 25)
+            {
+                Run.Until(level, Time.time + 0.1f);
+                foreach (TreeBranch b in GameState.Instance.trees[0].branches.Values.Where(b => b.IsDead() && !dead.Contains(b)))
+                {
+                    dead.Add(b);
+                    Assert.False(b.currentlyGrowing);
+                    touching[i] += Vector2.Distance(b.GetEndPos(), level.rock.transform.position) < 0.8f ? 1 : 0;
+                }
+            }
             inside[i] = Run.AllBranches().Count(b => Inside(level.rock, b));
+            broken[i] = dead.Count;
         }
         Assert.True(inside[0] > 0);
-        Assert.Equal(0, inside[1]);
-    }
-
-    [Fact]
-    public void ABranchThatReachesTheRockBreaks()
-    {
-        Level level = Run.Level();
-        level.rock.shouldAvoid = false;
-        var broken = new HashSet<TreeBranch>();
-        Run.Until(level, 2, Run.Plant(1, 1.4f));
-        while (Time.time < 20)
-        {
-            Run.Until(level, Time.time + 0.1f);
-            broken.UnionWith(GameState.Instance.trees[0].branches.Values.Where(b => b.IsDead()));
-        }
-        Assert.NotEmpty(broken);
-        Assert.All(broken, b => Assert.False(b.CanGrow()));
-        Assert.DoesNotContain(Run.AllBranches(), b => Inside(level.rock, b));
+        Assert.Equal(0, inside[1] + inside[2]);
+        Assert.Equal(0, broken[0]);
+        Assert.True(broken[2] > broken[1]);
+        Assert.True(touching[2] > 0);
     }
 
     [Fact]

@@ -70,6 +70,7 @@ public class PruneTests
         Assert.True(GameState.Instance.HasFinishedGame());
         Run.Level();
         Assert.True(GameState.Instance.HasFinishedGame());
+        Run.FreshPrefs("garden-tests.txt");
     }
 
     [Fact]

@@ -24,39 +24,28 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         public static string path = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.txt");
-        static Dictionary<string, string> values;
-        static string loadedPath;
 
-        static Dictionary<string, string> Values
+        static Dictionary<string, string> Read()
         {
-            get
+            var values = new Dictionary<string, string>();
+            foreach (string line in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
             {
-                if (values == null || loadedPath != path)
-                {
-                    loadedPath = path;
-                    values = new Dictionary<string, string>();
-                    if (File.Exists(path))
-                    {
-                        foreach (string line in File.ReadAllLines(path))
-                        {
-                            int split = line.IndexOf('=');
-                            values[line.Substring(0, split)] = line.Substring(split + 1);
-                        }
-                    }
-                }
-                return values;
+                int split = line.IndexOf('=');
+                values[line.Substring(0, split)] = line.Substring(split + 1);
             }
+            return values;
         }
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static bool HasKey(string key) => Read().ContainsKey(key);
 
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string value) ? value : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Read().TryGetValue(key, out string value) ? value : defaultValue;
 
         public static void SetString(string key, string value)
         {
-            Values[key] = value;
+            Dictionary<string, string> values = Read();
+            values[key] = value;
             var lines = new List<string>();
-            foreach (KeyValuePair<string, string> pair in Values)
+            foreach (KeyValuePair<string, string> pair in values)
             {
                 lines.Add(pair.Key + "=" + pair.Value);
             }

@@ -40,6 +40,12 @@ namespace UnityEngine
             Engine.ActivationChanged(gameObject, wasActive);
         }
 
+        internal void Detach()
+        {
+            parentTransform?.children.Remove(this);
+            parentTransform = null;
+        }
+
         public Vector3 position
         {
             get { return parentTransform is null ? localPosition : parentTransform.TransformPoint(localPosition); }
