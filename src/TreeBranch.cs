@@ -42,7 +42,7 @@ public class TreeBranch : LittleMissBehaviour
 	private float width, startWidth, targetWidth;
 	private float growthTime, thickenTime, growTimer;
 	private int numChildren;
-	private bool dead, decaying, isMiniBranch, bornFruit;
+	private bool dead, isMiniBranch, bornFruit;
 	private Vector2 swipePower;
 	private float swipeEndTime;
 	private Obstacle reflectionObstacle;
@@ -66,7 +66,7 @@ public class TreeBranch : LittleMissBehaviour
 		fruitParms = tree.parms.fruitParms;
 		directChildren.Clear();
 		myFruit.Clear();
-		recycled = dead = decaying = bornFruit = infected = boosted = false;
+		recycled = dead = bornFruit = infected = boosted = false;
 		numChildren = 0;
 		reflectionObstacle = null;
 		visual.enabled = true;
@@ -333,7 +333,7 @@ public class TreeBranch : LittleMissBehaviour
 	public void Decay(float time)
 	{
 		Stop();
-		dead = decaying = true;
+		dead = true;
 		foreach (Fruit fruit in myFruit.ToArray())
 		{
 			fruit.Lose();
@@ -351,7 +351,6 @@ public class TreeBranch : LittleMissBehaviour
 			UpdateVisual();
 			yield return null;
 		}
-		decaying = false;
 		RecycleMe();
 	}
 
@@ -381,12 +380,11 @@ public class TreeBranch : LittleMissBehaviour
 	}
 
 	/// <summary>
-	/// Returns this branch and everything beyond it to their pools; a decaying branch goes once
-	/// its decay is over.
+	/// Returns this branch and everything beyond it to their pools.
 	/// </summary>
 	public void RecycleMe()
 	{
-		if (recycled || decaying)
+		if (recycled)
 		{
 			return;
 		}

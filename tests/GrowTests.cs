@@ -58,13 +58,13 @@ public class GrowTests
         Fruit[] firstFlowers = firstBranches.SelectMany(b => b.myFruit).ToArray();
         Assert.NotEmpty(firstFlowers);
         Assert.Equal(0, level.zone.seeds);
-        Run.Until(level, 14.7f, "12.6 down 0 0 -0.2", "12.8 move 0 0 0.4", "13 move 0 0 1");
+        Run.Until(level, 13.7f, "12.6 down 0 0 -0.2", "12.8 move 0 0 0.4", "13 move 0 0 1");
         Assert.DoesNotContain(first, GameState.Instance.trees);
         Assert.All(firstBranches, b => Assert.False(b.gameObject.activeSelf));
         Assert.All(firstFlowers, f => Assert.False(f.gameObject.activeSelf));
         Assert.Equal(GameState.Instance.trees.Sum(t => t.currentFruitTotal), level.player.fruitScore);
         Assert.Equal(1, level.zone.seeds);
-        Run.Until(level, 15, "14.7 up 0 0 1");
+        Run.Until(level, 14, "13.7 up 0 0 1");
         Assert.Equal(0, level.zone.seeds);
     }
 
