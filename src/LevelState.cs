@@ -41,6 +41,7 @@ public class LevelState : LittleMissBehaviour
 	[HideInInspector] public bool lostLevel;
 
 	private bool wonLevel;
+	private bool finishingLevel;
 	private float winTime;
 
 	public static LevelState Instance { get; private set; }
@@ -82,6 +83,7 @@ public class LevelState : LittleMissBehaviour
 	IEnumerator WinLevel()
 	{
 		wonLevel = true;
+		finishingLevel = true;
 		winTime = Time.time;
 		foreach (Tree tree in GameState.Instance.trees)
 		{
@@ -93,6 +95,7 @@ public class LevelState : LittleMissBehaviour
 		{
 			fruit.FinishWinLevel();
 		}
+		finishingLevel = false;
 		camController.CamOutro();
 	}
 
@@ -108,7 +111,7 @@ public class LevelState : LittleMissBehaviour
 
 	public bool IsFinishingLevel()
 	{
-		return wonLevel;
+		return finishingLevel;
 	}
 
 	public float GetTreenglishFactor()

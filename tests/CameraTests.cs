@@ -69,6 +69,36 @@ public class CameraTests
     }
 
     [Fact]
+    public void AfterAWinTouchesWaitForTheOutroThenZoomCutAndDoubleTapAgain()
+    {
+        Run.FreshPrefs("garden-tests-won.txt");
+        Level level = Run.Level();
+        Transform cam = level.camera.transform;
+        Run.Until(level, 12, Run.Plant(1, 0));
+        while (!level.levelState.HasWonLevel())
+        {
+            Run.Until(level, Time.time + 0.1f);
+        }
+        float won = Time.time;
+        Vector2 left = new Vector2(-0.5f, 3), right = new Vector2(0.5f, 3), farLeft = new Vector2(-2.5f, 3), farRight = new Vector2(2.5f, 3);
+        Run.Until(level, won + 2, TwoFingers(won + 0.5f, left, right, farLeft, farRight).Concat(Run.Swipe(won + 1, -1, 0.5f, 1, 0.5f)).ToArray());
+        Assert.Equal(0, level.player.GetNumCuts());
+        Assert.Equal(0, Object.FindObjectOfType<CameraController>().timesUsedManualCamThisLevel);
+        Run.Until(level, won + 15);
+        float size = level.camera.orthographicSize;
+        Run.Until(level, won + 16, TwoFingers(won + 15, left, right, farLeft, farRight));
+        Assert.True(level.camera.orthographicSize < size);
+        Vector3 released = cam.position;
+        Run.Until(level, won + 20);
+        Assert.Equal(released, cam.position);
+        Run.Until(level, won + 21, (won + 20) + " down 0 -1 5", (won + 20.1f) + " up 0 -1 5", (won + 20.2f) + " down 0 -1 5", (won + 20.3f) + " up 0 -1 5");
+        Assert.NotEqual(released, cam.position);
+        Run.Until(level, won + 22, Run.Swipe(won + 21.5f, -3, 1, 3, 1));
+        Assert.Equal(1, level.player.GetNumCuts());
+        Run.FreshPrefs("garden-tests.txt");
+    }
+
+    [Fact]
     public void ManualZoomStaysBetweenTheMinimumAndTheCap()
     {
         Level level = Run.Level();
