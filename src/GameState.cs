@@ -144,9 +144,9 @@ public class GameState : LittleMissBehaviour
 
 	public void StopColorLerp(GameObject obj)
 	{
-		if (colorLerps.TryGetValue(obj, out Coroutine lerp))
+		if (colorLerps.ContainsKey(obj))
 		{
-			StopCoroutine(lerp);
+			StopCoroutine(colorLerps[obj]);
 			colorLerps.Remove(obj);
 		}
 	}

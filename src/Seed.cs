@@ -91,7 +91,14 @@ public class Seed : LittleMissBehaviour
 		Tree oldTree = null;
 		if (treeNode != null && !treeNode.AvailableSeeds())
 		{
-			oldTree = treeNode.trees.Find(t => t != tree && !t.isDecaying);
+			foreach (Tree t in treeNode.trees)
+			{
+				if (t != tree && !t.isDecaying)
+				{
+					oldTree = t;
+					break;
+				}
+			}
 		}
 		else if (zone != null && !zone.AvailableSeeds())
 		{

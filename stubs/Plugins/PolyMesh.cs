@@ -35,7 +35,6 @@ public class PolyMesh : MonoBehaviour
             filter = gameObject.AddComponent<MeshFilter>();
         }
         mesh ??= new Mesh();
-        mesh.Clear();
         mesh.vertices = outline.ToArray();
         mesh.triangles = Triangulate(outline);
         filter.mesh = mesh;

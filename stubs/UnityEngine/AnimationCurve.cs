@@ -28,7 +28,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        private Keyframe[] m_Keys = Array.Empty<Keyframe>();
+        private Keyframe[] sortedKeys = Array.Empty<Keyframe>();
 
         public AnimationCurve()
         {
@@ -41,18 +41,18 @@ namespace UnityEngine
 
         public Keyframe[] keys
         {
-            get => (Keyframe[])m_Keys.Clone();
-            set => m_Keys = value.OrderBy(k => k.time).ToArray();
+            get => (Keyframe[])sortedKeys.Clone();
+            set => sortedKeys = value.OrderBy(k => k.time).ToArray();
         }
 
         public float Evaluate(float time)
         {
-            if (m_Keys.Length == 0)
+            if (sortedKeys.Length == 0)
             {
                 return 0f;
             }
-            Keyframe first = m_Keys[0];
-            Keyframe last = m_Keys[m_Keys.Length - 1];
+            Keyframe first = sortedKeys[0];
+            Keyframe last = sortedKeys[sortedKeys.Length - 1];
             if (time <= first.time)
             {
                 return first.value;
@@ -63,12 +63,12 @@ namespace UnityEngine
             }
 
             int right = 1;
-            while (m_Keys[right].time < time)
+            while (sortedKeys[right].time < time)
             {
                 right++;
             }
-            Keyframe k0 = m_Keys[right - 1];
-            Keyframe k1 = m_Keys[right];
+            Keyframe k0 = sortedKeys[right - 1];
+            Keyframe k1 = sortedKeys[right];
             float dt = k1.time - k0.time;
             if (dt <= 0f)
             {

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Camera: an orthographic view over the screen that the host sizes; it maps
-// points between world, viewport and screen. Nothing is drawn.
+// Stand-in for Unity's Camera and Screen: an orthographic view over a 768x1024 screen at 132 dpi;
+// it maps points between world, viewport and screen. Nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine

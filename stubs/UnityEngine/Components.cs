@@ -17,8 +17,6 @@ namespace UnityEngine
 
     public class Sprite : Object { }
 
-    public class Texture : Object { }
-
     public class Mesh : Object
     {
         public Vector3[] vertices = new Vector3[0];
@@ -26,13 +24,6 @@ namespace UnityEngine
         public Color32[] colors32 = new Color32[0];
 
         public int vertexCount => vertices.Length;
-
-        public void Clear()
-        {
-            vertices = new Vector3[0];
-            triangles = new int[0];
-            colors32 = new Color32[0];
-        }
     }
 
     public class MeshFilter : Component
@@ -42,20 +33,16 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
+        public void Play() { }
 
-        public void Play() => isPlaying = true;
-
-        public void Stop() => isPlaying = false;
+        public void Stop() { }
     }
 
     public class AudioClip : Object
     {
-        public float length { get; private set; }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
+            return new AudioClip { name = name };
         }
     }
 
@@ -74,7 +61,7 @@ namespace UnityEngine
 
         public void Stop() => isPlaying = false;
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1) => isPlaying |= clip != null;
+        public void PlayOneShot(AudioClip clip, float volumeScale) => isPlaying |= clip != null;
     }
 
     public class GUIText : Behaviour
@@ -84,7 +71,6 @@ namespace UnityEngine
 
     public class GUITexture : Behaviour
     {
-        public Texture texture;
         public Color color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
     }
 }

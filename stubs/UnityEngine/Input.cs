@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input: the host sets the touches and the mouse before each frame, and the
+// Stand-in for Unity's Input, Touch and TouchPhase: the host sets the touches and the mouse before each frame, and the
 // frame loop moves each touch on to its next phase at the frame's end.
 using System.Collections.Generic;
 

@@ -1,24 +1,21 @@
-// Stand-in for Unity's Mathf: float math helpers with Unity's clamping, rounding and smoothing rules.
+// Stand-in for Unity's Mathf: float math helpers: clamping, rounding, interpolation, angles and spring smoothing.
 using System;
 
 namespace UnityEngine
 {
     public static class Mathf
     {
-        public const float PI = 3.14159274f;
+        public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Infinity = float.PositiveInfinity;
         public const float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
@@ -40,27 +37,23 @@ namespace UnityEngine
             return delta > 180f ? delta - 360f : delta;
         }
 
+        // One exact step of a critically damped spring: the offset from the target decays with time
+        // constant smoothTime / 2, the speed is carried in currentVelocity, and the target is never passed.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
-            float deltaTime = Time.deltaTime;
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-
-            float originalTarget = target;
-            float change = current - target;
-
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-
-            if (originalTarget - current > 0f == output > originalTarget)
+            float rate = 2f / Max(0.0001f, smoothTime);
+            float dt = Time.deltaTime;
+            float offset = current - target;
+            float drift = currentVelocity + rate * offset;
+            float decay = MathF.Exp(-rate * dt);
+            float next = (offset + drift * dt) * decay;
+            currentVelocity = (currentVelocity - rate * drift * dt) * decay;
+            if (offset * next < 0f)
             {
-                output = originalTarget;
                 currentVelocity = 0f;
+                return target;
             }
-            return output;
+            return target + next;
         }
 
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime) =>

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Application, PlayerPrefs (kept in a file, so they last between runs),
 // Debug (to the console; nothing to draw lines on), Social (records achievements; there is no game
-// service), the inspector attributes and UnityException.
+// service), the inspector attributes, UnityException, the UI's Text and Button (with its ColorBlock)
+// as data holders, EventSystem (no pointer is ever over the UI) and RectTransform.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,7 +106,6 @@ namespace UnityEngine.UI
     public class Text : Behaviour
     {
         public string text = "";
-        public Color color = Color.white;
     }
 
     public struct ColorBlock

@@ -23,12 +23,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public override bool Equals(object other) => ReferenceEquals(this, other);
-
-        public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-
-        public override string ToString() => name;
-
         public static void Destroy(Object obj) => Engine.Destroy(obj);
 
         public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, null);
@@ -72,15 +66,13 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject(string name = "New Game Object")
+        public GameObject(string name)
         {
             this.name = name;
             transform = new Transform { gameObject = this };
             components.Add(transform);
             Engine.objects.Add(this);
         }
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => active;
 
@@ -169,9 +161,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-
-        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
 
         internal virtual void Attached() { }
 
@@ -180,18 +170,18 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        [SerializeField] bool m_Enabled = true;
+        [SerializeField] bool isEnabled = true;
 
         public bool enabled
         {
-            get { return m_Enabled; }
+            get { return isEnabled; }
             set
             {
-                if (m_Enabled == value)
+                if (isEnabled == value)
                 {
                     return;
                 }
-                m_Enabled = value;
+                isEnabled = value;
                 if (this is MonoBehaviour mb && mb.awoken && gameObject.activeInHierarchy)
                 {
                     if (value)
@@ -206,7 +196,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => m_Enabled && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => isEnabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

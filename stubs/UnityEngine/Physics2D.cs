@@ -1,5 +1,6 @@
 // Stand-in for Unity's 2D physics queries: circle, box and edge colliders, Physics2D.Raycast and
-// OverlapPoint over the active ones. No bodies and no simulation.
+// OverlapPoint over the active ones, and RaycastHit2D. No bodies and no simulation. Also the 3D
+// Collider, as a box that a Ray (Bounds.cs) is cast against, with an empty RaycastHit.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -136,15 +137,12 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float distance;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
     {
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity)
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
         {
             direction = direction.normalized;
             var hit = new RaycastHit2D();
@@ -157,7 +155,7 @@ namespace UnityEngine
                 float entry = c.OverlapPoint(origin) ? 0 : c.RayEntry(origin, direction);
                 if (entry >= 0 && entry <= distance && (hit.collider == null || entry < hit.distance))
                 {
-                    hit = new RaycastHit2D { collider = c, point = origin + direction * entry, distance = entry };
+                    hit = new RaycastHit2D { collider = c, distance = entry };
                 }
             }
             return hit;
@@ -180,11 +178,7 @@ namespace UnityEngine
 
 namespace UnityEngine
 {
-    public struct RaycastHit
-    {
-        public Vector3 point;
-        public float distance;
-    }
+    public struct RaycastHit { }
 
     // The 3D collider as its axis-aligned bounds; the game casts rays against it only.
     public class Collider : Component
@@ -213,12 +207,7 @@ namespace UnityEngine
                 near = Mathf.Max(near, Mathf.Min(t1, t2));
                 far = Mathf.Min(far, Mathf.Max(t1, t2));
             }
-            if (near > far)
-            {
-                return false;
-            }
-            hitInfo = new RaycastHit { point = ray.GetPoint(near), distance = near };
-            return true;
+            return near <= far;
         }
     }
 }
