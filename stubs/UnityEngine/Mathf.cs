@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf: float math helpers: clamping, rounding, interpolation, angles and spring smoothing.
+// Stand-in for Unity's Mathf: float clamping, rounding, interpolation, angles and spring smoothing.
 using System;
 
 namespace UnityEngine
