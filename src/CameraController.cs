@@ -930,10 +930,10 @@ public class CameraController : LittleMissBehaviour
 
     public float GetMaxSmartCamSize()
     {
-        // A phone override replaces the platform cap; a won level lifts it to MAX_SIZE.
+        // On a phone the level's override replaces the phone cap; a won level lifts it to MAX_SIZE.
         float maxSize = Util.IsPhone() ? 6f : MAX_SMARTCAM_SIZE;
 
-        if (maxSmartCamSizeOverridePhone > 0)
+        if (maxSmartCamSizeOverridePhone > 0 && Util.IsPhone())
         {
             maxSize = maxSmartCamSizeOverridePhone;
         }

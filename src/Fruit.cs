@@ -64,6 +64,9 @@ public class Fruit : LittleMissBehaviour {
     Color defaultColor;
     Color defaultPetalColor;
     Color defaultFilamentColor;
+    int defaultPetalOrder;
+    int defaultStamenOrder;
+    int defaultFilamentOrder;
 
     [HideInInspector]
     public float distOnBranch;
@@ -83,17 +86,19 @@ public class Fruit : LittleMissBehaviour {
     bool isBlinkingIn = false;
 	
     /// <summary>
-    /// Stores the prefab's look so OnEnable can restore a recycled flower; petals share the scale
-    /// and color of petals[0].
+    /// Stores the prefab's look so OnEnable can restore a recycled flower; petals share the scale,
+    /// color and sorting order of petals[0].
     /// </summary>
     void Awake () {
         defaultSprite = stamenBase.sprite;
         defaultColor = stamenBase.color;
+        defaultStamenOrder = stamenBase.sortingOrder;
         currScale = defaultScale = this.transform.localScale.x;
         defaultStamenScale = stamenBase.transform.localScale.x;
         if (petals.Length > 0) {
             defaultPetalScale = petals[0].transform.localScale.x;
             defaultPetalColor = petals[0].color;
+            defaultPetalOrder = petals[0].sortingOrder;
         }
         defaultPetalPositions = new List<Vector3>(petals.Length);
         defaultPetalAngles = new List<Vector3>(petals.Length);
@@ -106,6 +111,7 @@ public class Fruit : LittleMissBehaviour {
 
         if (stamenFilaments.Length > 0) {
             defaultFilamentColor = stamenFilaments[0].color;
+            defaultFilamentOrder = stamenFilaments[0].sortingOrder;
         }
 	}
 
@@ -125,20 +131,23 @@ public class Fruit : LittleMissBehaviour {
         infected = lost = bonusFromGodRay = reserve = startWin = false;
         stamenBase.sprite = defaultSprite;
         stamenBase.color = defaultColor;
+        stamenBase.sortingOrder = defaultStamenOrder;
         stamenBase.transform.localScale = Vector3.one * defaultStamenScale;
         for (int i = 0; i < petals.Length; i++) {
             petals[i].gameObject.SetActive(true);
             petals[i].transform.localScale = Vector3.one * defaultPetalScale;
             petals[i].color = defaultPetalColor;
+            petals[i].sortingOrder = defaultPetalOrder;
             petals[i].transform.localPosition = defaultPetalPositions[i];
             petals[i].transform.localEulerAngles = defaultPetalAngles[i];
         }
         for (int i = 0; i < stamenFilaments.Length; i++) {
             stamenFilaments[i].gameObject.SetActive(true);
             stamenFilaments[i].color = defaultFilamentColor;
+            stamenFilaments[i].sortingOrder = defaultFilamentOrder;
         }
         transform.localScale = Vector3.one * defaultScale;
-        hasSetLostColor = false;
+        hasSetLostColor = hasDoneRedistEffect = false;
         isRed = false;
         isBlowing = false;
         myStar = null;
@@ -222,8 +231,9 @@ public class Fruit : LittleMissBehaviour {
             transform.localScale = Vector3.one * defaultScale * 2f;
             LeanTween.scale(gameObject, Vector3.one * currScale, 1f);
         } else if (bonusFromSecret) {
-            // myStar must be set here; it stays null when starsScore is missing.
-            myStar.Reveal();
+            if (myStar != null) {
+                myStar.Reveal();
+            }
             SetPetalsColor(secretColor);
             stamenBase.color = secretStamenColor;
             for (int i = 0; i < stamenFilaments.Length; i++) {
@@ -249,10 +259,10 @@ public class Fruit : LittleMissBehaviour {
         }
 
         Bloom();
-        // Reseeds Unity's shared Random from the frame count, so flowers set up on the same frame
-        // get the same wait.
+        // Reseeds Unity's shared Random from the frame count and the flower's id, so flowers set
+        // up on the same frame still get their own wait.
         if (bonusFromSecret && !GameState.Instance.HasFinishedGame()) {
-            Random.seed = Time.frameCount;
+            Random.seed = Time.frameCount + id;
             yield return new WaitForSeconds(Random.Range(1.33f, 2.5f));
             StartCoroutine(Blow_Internal());
         }
@@ -317,7 +327,7 @@ public class Fruit : LittleMissBehaviour {
     }
 
     void PlaySound () {
-        Random.seed = Time.frameCount;
+        Random.seed = Time.frameCount + id;
         float pitchBase = 0.5f;
         int soundOrder = GameState.Instance.player.fruitScore;
         switch (GameState.flowerSoundVariant) {
@@ -621,7 +631,12 @@ public class Fruit : LittleMissBehaviour {
         } else {
             petal.color = new Color(1f, 1f, 1f, Random.Range(0.66f, 1f));
         }
-        // Needs myStar, which is set in Setup_Internal only when starsScore exists.
+        // myStar is set in Setup_Internal only when starsScore exists; with no star to fly to,
+        // the petal shrinks away where it is.
+        if (myStar == null) {
+            LeanTween.scale(petal.gameObject, Vector3.zero, 1f);
+            yield break;
+        }
         Vector3 targetPos = myStar.transform.position;
         float dist = Vector2.Distance(targetPos, petal.transform.position);
         float speed = Random.Range(MAX_SIZE, 2f);

@@ -436,8 +436,6 @@ public class Player : LittleMissBehaviour
 
 	public void UpdateFruitScore(int amount)
 	{
-		fruitScore = Mathf.Max(fruitScore + amount, 0);
-
 		if(LevelState.Instance.HasWonLevel() && Time.time > LevelState.Instance.GetWinTime() + HOLD_WIN_SCORE_TIME)
 		{
 			dontDecrementScore = false;
@@ -446,6 +444,8 @@ public class Player : LittleMissBehaviour
 		{
 			return;
 		}
+
+		fruitScore = Mathf.Max(fruitScore + amount, 0);
 
 		if(!LevelState.Instance.HasWonLevel() && fruitScore == LevelState.Instance.goalFruitScore)
 		{

@@ -134,9 +134,8 @@ public class Tree : LittleMissBehaviour
 	public void Setup(Seed _seed = null, TreeParms parmsOverride = null, bool _forceAutoGrow = false)
 	{
 		seed = _seed;
-		// The id is the count of trees before this one is added below, so ids of live trees start
-		// at 0. After a swap-remove on recycle, a new tree can reuse an id that is still held.
-		id = GameState.Instance.trees.Count();
+		// The id is one above the highest id of the live trees, so no two live trees share one.
+		id = GameState.Instance.trees.Count() == 0 ? 0 : GameState.Instance.trees.Max(t => t.id) + 1;
 		// A forced autogrow tree keeps the parms it already has and ignores every override except
 		// the zone's.
 		if (forceAutogrow)
@@ -1225,17 +1224,6 @@ public class Tree : LittleMissBehaviour
 		if (!parms.isRoots && roots != null)
 		{
 			roots.Decay(0f);
-		}
-		if (IsPlayerPlanted())
-		{
-			if (myTreeNode != null)
-			{
-				myTreeNode.IncrementSeeds();
-			}
-			else if (myZone != null)
-			{
-				myZone.IncrementSeeds();
-			}
 		}
 		RecycleMe();
 	}

@@ -67,9 +67,9 @@ public static class Util
     public static void DrawCurve(Vector3 start, Vector3 cp1, Vector3 cp2, Vector3 end, Color _color, float _time = 0)
     {
         Vector3 lastDot = start;
-        for (float i = 0.1f; i <= 1; i+= 0.1f)
+        for (int i = 1; i <= 10; i++)
         {
-            Vector3 dot = CubicBezier.Curve(start, cp1, cp2, end, i);
+            Vector3 dot = CubicBezier.Curve(start, cp1, cp2, end, i / 10f);
             dot.z = 0;
             DrawLine(lastDot, dot, _color, _time);
             lastDot = dot;
@@ -269,7 +269,8 @@ public static class Util
     public static Vector3 AngleToUnitVector(float angle, bool alignAngleToTop = true)
     {
         if (alignAngleToTop)
-            angle = (angle + 90) * Mathf.Deg2Rad;
+            angle += 90;
+        angle *= Mathf.Deg2Rad;
 
         return new Vector3(
                     Mathf.Cos(angle),

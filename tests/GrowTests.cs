@@ -140,5 +140,36 @@ public class GrowTests
         Run.Until(level, 8);
         Assert.Empty(GameState.Instance.trees);
         Assert.Equal(2, level.zone.seeds);
+        Run.Until(level, 14, Run.Plant(9, 0));
+        GameState.Instance.trees[0].Decay(0);
+        Run.Until(level, 15);
+        Assert.Empty(GameState.Instance.trees);
+        Assert.Equal(2, level.zone.seeds);
+    }
+
+    [Fact]
+    public void ReachingTheGoalHoldsTheScoreAgainstLossesUntilTheWinRegisters()
+    {
+        Level level = Run.Level();
+        Run.Until(level, 0.1f);
+        level.player.UpdateFruitScore(level.levelState.goalFruitScore);
+        level.player.UpdateFruitScore(-1);
+        Assert.Equal(level.levelState.goalFruitScore, level.player.fruitScore);
+        Run.Until(level, 0.2f);
+        Assert.True(level.levelState.HasWonLevel());
+    }
+
+    [Fact]
+    public void WithNoStarsToFeedTheWonFlowersPetalsShrinkAwayWhereTheyAre()
+    {
+        Level level = Run.Level();
+        level.levelState.starsScore = null;
+        level.levelState.goalFruitScore = 3;
+        Run.Until(level, 14.7f, Run.Plant(1, 0));
+        Assert.True(level.levelState.HasWonLevel());
+        Fruit[] blown = GameState.Instance.fruit.ToArray();
+        Assert.NotEmpty(blown);
+        Run.Until(level, 20.5f);
+        Assert.All(blown, f => Assert.All(f.petals, p => Assert.Equal(Vector3.zero, p.transform.localScale)));
     }
 }

@@ -40,6 +40,13 @@ public class UtilTests
     }
 
     [Fact]
+    public void AnAngleInDegreesTurnsIntoAUnitVectorAlignedToTheTopOrNot()
+    {
+        Assert.True(Util.AngleToUnitVector(90) == new Vector3(-1, 0, 0));
+        Assert.True(Util.AngleToUnitVector(90, false) == Vector3.up);
+    }
+
+    [Fact]
     public void ACachedComponentIsLookedUpAgainOnceDestroyed()
     {
         Engine.Reset();
