@@ -161,28 +161,28 @@ public static class Util
 
         Ay = p2.y - p1.y;
         By = p3.y - p4.y;
-        float y1hiResult, y1loResult;
+        float y1lo, y1hi;
 
         // Y bound box test//
         if (Ay < 0)
         {
-            y1hiResult = p2.y;
-            y1loResult = p1.y;
+            y1lo = p2.y;
+            y1hi = p1.y;
         }
         else
         {
-            y1loResult = p2.y;
-            y1hiResult = p1.y;
+            y1hi = p2.y;
+            y1lo = p1.y;
         }
 
         if (By > 0)
         {
-            if (y1loResult < p4.y || p3.y < y1hiResult)
+            if (y1hi < p4.y || p3.y < y1lo)
                 return false;
         }
         else
         {
-            if (y1loResult < p3.y || p4.y < y1hiResult)
+            if (y1hi < p3.y || p4.y < y1lo)
                 return false;
         }
 
