@@ -26,7 +26,7 @@ public class LittleMissBehaviour : MonoBehaviour
             return _transform;
         }
     }
-    private new Renderer      _renderer;
+    private Renderer      _renderer;
     public new Renderer renderer
     {
         get    
@@ -38,8 +38,8 @@ public class LittleMissBehaviour : MonoBehaviour
         }
     }
 
-    private new SpriteRenderer      _spriteRenderer;
-    public new SpriteRenderer spriteRenderer
+    private SpriteRenderer      _spriteRenderer;
+    public SpriteRenderer spriteRenderer
     {
         get    
         {
@@ -50,8 +50,8 @@ public class LittleMissBehaviour : MonoBehaviour
         }
     }
 
-    private new MeshFilter    _meshFilter;
-    public new MeshFilter meshFilter
+    private MeshFilter    _meshFilter;
+    public MeshFilter meshFilter
     {
         get    
         {
@@ -60,7 +60,7 @@ public class LittleMissBehaviour : MonoBehaviour
         }
     }
 
-    private new Collider _collider;
+    private Collider _collider;
     public new Collider collider
     {
         get
@@ -102,7 +102,7 @@ public class LittleMissBehaviour : MonoBehaviour
         }
     }
 
-    private new ParticleSystem _particleSystem;
+    private ParticleSystem _particleSystem;
     public new ParticleSystem particleSystem
     {
         get    
@@ -112,7 +112,7 @@ public class LittleMissBehaviour : MonoBehaviour
         }
     }
             
-    private new AudioSource   _audio;
+    private AudioSource   _audio;
     public new AudioSource audio
     {
         get
@@ -121,7 +121,7 @@ public class LittleMissBehaviour : MonoBehaviour
             return _audio;
         }
     }
-    private new Camera        _camera;
+    private Camera        _camera;
     public new Camera camera
     {
         get
@@ -132,7 +132,7 @@ public class LittleMissBehaviour : MonoBehaviour
     }
 
     private UnityEngine.UI.Text _text;    
-    public new UnityEngine.UI.Text text
+    public UnityEngine.UI.Text text
     {
         get    
         {
