@@ -639,7 +639,7 @@ public class Fruit : LittleMissBehaviour {
         }
         Vector3 targetPos = myStar.transform.position;
         float dist = Vector2.Distance(targetPos, petal.transform.position);
-        float speed = Random.Range(MAX_SIZE, 2f);
+        float speed = Random.Range(1.4f, 2f);
         if (GameState.Instance.IsFirstLevel()) {
             speed = Random.Range(0.5f, 1f);
         } else {
@@ -648,7 +648,7 @@ public class Fruit : LittleMissBehaviour {
             speed *= Mathf.Lerp(1f, 3f, (dist - 2f) / 15f);
         }
         float time = dist / speed;
-        Vector2 diff = (Vector2)(targetPos - petal.transform.position);
+        Vector2 diff = targetPos - petal.transform.position;
         Vector2 perp = diff.PerpindicularUnitVector();
         // Wind x is mapped to plus or minus 0.33 at a magnitude of 50 or more and then negated,
         // bending both Bezier control points sideways along the perpendicular.

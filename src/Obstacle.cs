@@ -31,7 +31,7 @@ public class Obstacle : LittleMissBehaviour
 
 	void Awake()
 	{
-		Util.SetZ(transform, 0);
+		transform.SetZ(0);
 		rockNode = GetComponent<RockNode>();
 
 		if(type == SHAPE.CIRCLE)
@@ -77,7 +77,7 @@ public class Obstacle : LittleMissBehaviour
 
 	void OnDestroy()
 	{
-		Util.RemoveSwapLast(GameState.Instance.obstacles, this);
+		GameState.Instance.obstacles.RemoveSwapLast(this);
 	}
 
 	void DebugBuffer()
@@ -152,7 +152,7 @@ public class Obstacle : LittleMissBehaviour
 					continue;
 				}
 
-				if(!(b.IsRoundRobinTurn(branchesRoundRobinIndex)))
+				if(!b.IsRoundRobinTurn(branchesRoundRobinIndex))
 				{
 					continue;
 				}
@@ -171,7 +171,7 @@ public class Obstacle : LittleMissBehaviour
 				}
 				else
 				{
-					if(!(b.CheckForObstacles()))
+					if(!b.CheckForObstacles())
 					{
 						continue;
 					}
@@ -320,7 +320,7 @@ public class Obstacle : LittleMissBehaviour
 			float forDir = (rightEdge.x - leftEdge.x) * (intersectPoint.y - leftEdge.y) - (rightEdge.y - leftEdge.y) * (intersectPoint.x - leftEdge.x);
 			
 			bool dirLeft = forDir > 0; // non-tangent to right
-			return Util.PerpindicularUnitVector(GetRightEdge() - GetLeftEdge(), dirLeft);
+			return (rightEdge - leftEdge).PerpindicularUnitVector(dirLeft);
 		}
 
 		return Vector2.zero;
@@ -359,11 +359,11 @@ public class Obstacle : LittleMissBehaviour
 
 	Vector2 GetLeftEdge()
 	{
-		return (Vector2)transform.TransformPoint(edgeColPoints[0]);
+		return transform.TransformPoint(edgeColPoints[0]);
 	}
 
 	Vector2 GetRightEdge()
 	{
-		return (Vector2)transform.TransformPoint(edgeColPoints[1]);
+		return transform.TransformPoint(edgeColPoints[1]);
 	}
 }

@@ -108,8 +108,7 @@ public class Player : LittleMissBehaviour
 			return;
 		}
 
-		int fingerIndex = -1;
-		fingerIndex = gesture.fingerIndex;
+		int fingerIndex = gesture.fingerIndex;
 
 		// Don't make a player swipe if we're over GUI
 		if(UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(fingerIndex))
@@ -170,7 +169,7 @@ public class Player : LittleMissBehaviour
 
 			if(choosenSwipe != null)
 			{
-				worldPos.z = Player.PLAYER_SWIPE_Z;
+				worldPos.z = PLAYER_SWIPE_Z;
 				choosenSwipe.transform.position = worldPos;
 				choosenSwipe.Reserve(gesture.fingerIndex, worldPos);
 			}
@@ -196,7 +195,7 @@ public class Player : LittleMissBehaviour
 				}
 				else
 				{
-					pos.z = Player.PLAYER_SWIPE_Z;
+					pos.z = PLAYER_SWIPE_Z;
 					swipe.transform.position = pos;
 				}
 				break;
@@ -333,10 +332,9 @@ public class Player : LittleMissBehaviour
 		int numTrees = numTreeNodes + treesInScene;
 		int numTreesWithSplit = numTrees + 1; // for split
 		treePrefab.CreatePool<Tree>(numTreesWithSplit, false);
-		Tree tree = null;
 		for(int i = 0; i < numTrees; ++i)
 		{
-			tree = treePrefab.Spawn<Tree>(false);
+			Tree tree = treePrefab.Spawn<Tree>(false);
 
 			if(LevelState.Instance.treeParmsOverride != null)
 			{
@@ -483,7 +481,7 @@ public class Player : LittleMissBehaviour
 
 	void TreeEnglish(Vector3 finalPos)
 	{
-		Vector2 swipeDelta = (Vector2)(finalPos - plantingStartPos);
+		Vector2 swipeDelta = finalPos - plantingStartPos;
 		swipeDelta = Mathf.Lerp(0, 8f, swipeDelta.magnitude / 2.5f) * swipeDelta.normalized * LevelState.Instance.GetTreenglishFactor();
 		float swipeTime = Mathf.Max(swipeDelta.magnitude, 1f) * Random.Range(0.4f, 0.75f);
 

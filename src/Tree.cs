@@ -135,7 +135,7 @@ public class Tree : LittleMissBehaviour
 	{
 		seed = _seed;
 		// The id is one above the highest id of the live trees, so no two live trees share one.
-		id = GameState.Instance.trees.Count() == 0 ? 0 : GameState.Instance.trees.Max(t => t.id) + 1;
+		id = GameState.Instance.trees.Count == 0 ? 0 : GameState.Instance.trees.Max(t => t.id) + 1;
 		// A forced autogrow tree keeps the parms it already has and ignores every override except
 		// the zone's.
 		if (forceAutogrow)
@@ -518,7 +518,7 @@ public class Tree : LittleMissBehaviour
 	{
 		if (myTreeNode != null)
 		{
-			var directionNoSeed = (Vector2)seed.fingerPos - (Vector2)myTreeNode.transform.position;
+			var directionNoSeed = seed.fingerPos - (Vector2)myTreeNode.transform.position;
 			var uiNodePos = (Vector2)myTreeNode.transform.position;
 			// Vector3.Angle is unsigned (0 to 180). The sign of the x component restores the side,
 			// giving a z rotation of -angle to the right of up and +angle to the left.
@@ -526,10 +526,10 @@ public class Tree : LittleMissBehaviour
 			float crossSign = Mathf.Sign(Vector3.Dot(directionNoSeed, Vector3.right));
 			angleToCenter = crossSign * angleToCenter;
 			transform.eulerAngles = seed.transform.eulerAngles = new Vector3(0, 0, angleToCenter);
-			transform.position = (Vector3)(uiNodePos + directionNoSeed.normalized * myTreeNode.radius);
+			transform.position = uiNodePos + directionNoSeed.normalized * myTreeNode.radius;
 			// The seed sits 0.05 inside the node's radius, so it shows just beneath the surface
 			// the trunk grows from.
-			seed.transform.position = (Vector3)(uiNodePos + directionNoSeed.normalized * (myTreeNode.radius - 0.05f));
+			seed.transform.position = uiNodePos + directionNoSeed.normalized * (myTreeNode.radius - 0.05f);
 		}
 		else if (myZone != null)
 		{
@@ -537,7 +537,7 @@ public class Tree : LittleMissBehaviour
 			Vector3 pos = Util.ClampToLine(seed.transform.position, myZone.surfaceLine);
 			transform.position = pos;
 			seed.transform.position = pos + (myZone.transform.rotation * Vector3.up) * 0.05f;
-			Util.SetRotZ(seed.transform, myZone.direction);
+			seed.transform.SetRotZ(myZone.direction);
 		}
 	}
 
@@ -633,10 +633,8 @@ public class Tree : LittleMissBehaviour
 		}
 		if (myTreeNode != null)
 		{
-			var seedTransform = seed.transform;
-			var myTreeNodeTransform = myTreeNode.transform;
-			transform.parent = myTreeNodeTransform;
-			seedTransform.parent = myTreeNodeTransform;
+			transform.parent = myTreeNode.transform;
+			seed.transform.parent = myTreeNode.transform;
 		}
 		// The camera bounds collapse onto the planting point before the first branch reports its
 		// end.
@@ -790,7 +788,7 @@ public class Tree : LittleMissBehaviour
 
 			if (LevelState.Instance.allowTreenglish)
 			{
-				Vector2 vec = (Vector2)seed.fingerPos - (Vector2)transform.position;
+				Vector2 vec = seed.fingerPos - (Vector2)transform.position;
 				float gestureAngle = 0;
 				float deltaAngle = -Vector2.Angle(transform.rotation * Vector2.up, vec);
 				float sign = Mathf.Sign(Vector2.Dot(vec, transform.rotation * Vector2.right));
@@ -842,7 +840,7 @@ public class Tree : LittleMissBehaviour
 
 	public bool FruitInReserve()
 	{
-		return prunedFruitReserve > 0 ? true : false;
+		return prunedFruitReserve > 0;
 	}
 
 	public void FruitReserveAdd(int amt)
@@ -1297,7 +1295,7 @@ public class Tree : LittleMissBehaviour
 		if (!parms.isRoots)
 		{
 			// Swap-remove changes the order of the trees list, which is what Setup counts for ids.
-			Util.RemoveSwapLast(GameState.Instance.trees, this);
+			GameState.Instance.trees.RemoveSwapLast(this);
 		}
 		if (myTreeNode != null)
 		{
