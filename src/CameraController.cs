@@ -98,11 +98,11 @@ public class CameraController : LittleMissBehaviour
         }
         else if (Application.loadedLevelName == "CivEnding")
         {
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15f, DEFAULT_Z, 0), new Vector3(15, 40, 0));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15f, -10f, 0), new Vector3(15, 40, 0));
         }
         else
         {
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, DEFAULT_Z, 0), new Vector3(15, 25, 0));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, -10f, 0), new Vector3(15, 25, 0));
         }
 
         defaultPos = transform.position;
@@ -412,7 +412,7 @@ public class CameraController : LittleMissBehaviour
     /// </summary>
     public void ManualZoomCamera(Vector3 zoomTowards, float amount)
     {
-        if (amount > 0 && Camera.main.orthographicSize <= CameraController.MIN_SIZE)
+        if (amount > 0 && Camera.main.orthographicSize <= MIN_SIZE)
         {
             return;
         }
@@ -439,8 +439,8 @@ public class CameraController : LittleMissBehaviour
     /// </summary>
     private Vector3 ClampCameraPosToLevelBounds(Vector3 pos)
     {
-        pos.x = Mathf.Clamp(pos.x, (LEVEL_BOUNDS.min.x + Util.Extents(camera).x), (LEVEL_BOUNDS.max.x - Util.Extents(camera).x));
-        pos.y = Mathf.Clamp(pos.y, (LEVEL_BOUNDS.min.y + Util.Extents(camera).y), (LEVEL_BOUNDS.max.y - Util.Extents(camera).y));
+        pos.x = Mathf.Clamp(pos.x, (LEVEL_BOUNDS.min.x + camera.Extents().x), (LEVEL_BOUNDS.max.x - camera.Extents().x));
+        pos.y = Mathf.Clamp(pos.y, (LEVEL_BOUNDS.min.y + camera.Extents().y), (LEVEL_BOUNDS.max.y - camera.Extents().y));
         return pos;
     }
 
@@ -519,14 +519,14 @@ public class CameraController : LittleMissBehaviour
     /// </summary>
     private float GetRestartSmartCamTimer()
     {
-        float t = (timesUsedManualCamThisLevel - 3) / (float)(CameraController.NUM_TIMES_USED_MANUAL_CAM_BEFORE_DISABLE_SMARTCAM - 3);
+        float t = (timesUsedManualCamThisLevel - 3) / (float)(NUM_TIMES_USED_MANUAL_CAM_BEFORE_DISABLE_SMARTCAM - 3);
 
         if (Util.IsPhone())
         {
-            return Mathf.Lerp(RESTART_SMARTCAM_DELAY_PHONE, CameraController.RESTART_SMARTCAM_MAX_DELAY_PHONE, t);
+            return Mathf.Lerp(RESTART_SMARTCAM_DELAY_PHONE, RESTART_SMARTCAM_MAX_DELAY_PHONE, t);
         }
 
-        return Mathf.Lerp(RESTART_SMARTCAM_DELAY, CameraController.RESTART_SMARTCAM_MAX_DELAY, t);
+        return Mathf.Lerp(RESTART_SMARTCAM_DELAY, RESTART_SMARTCAM_MAX_DELAY, t);
     }
 
     public void ResetTimesUsedManualCam(float ratio = .33f)
@@ -546,7 +546,7 @@ public class CameraController : LittleMissBehaviour
     private List<Bounds> targetBoundsRingBuffer = new List<Bounds>(NUM_FRAMES_TO_AVG_BOUNDS);
     private Bounds prevTargetBounds = new Bounds();
 
-    private float smartCamStartSmoothingFactor = CameraController.SMART_CAM_START_SMOOTHING_FACTOR;
+    private float smartCamStartSmoothingFactor = SMART_CAM_START_SMOOTHING_FACTOR;
 
     private void UpdateSmartCamera()
     {
@@ -663,7 +663,7 @@ public class CameraController : LittleMissBehaviour
         if (camera.orthographicSize < minSize)
         {
             newCamOrthoSize = Mathf.SmoothDamp(camera.orthographicSize, minSize, ref zoomVelocity, currCamSpeed);
-            camera.orthographicSize = Mathf.Clamp(newCamOrthoSize, CameraController.MIN_SIZE, maxCamSize);
+            camera.orthographicSize = Mathf.Clamp(newCamOrthoSize, MIN_SIZE, maxCamSize);
         }
         else
         {
@@ -829,9 +829,7 @@ public class CameraController : LittleMissBehaviour
             targetBoundsRingBuffer[Time.frameCount % NUM_FRAMES_TO_AVG_BOUNDS] = inferredTargetBounds;
         }
 
-        Bounds averagedTargetBounds = GetAverageTargetBounds();
-
-        return averagedTargetBounds;
+        return GetAverageTargetBounds();
     }
 
     /// <summary>
@@ -931,7 +929,7 @@ public class CameraController : LittleMissBehaviour
     public float GetMaxSmartCamSize()
     {
         // On a phone the level's override replaces the phone cap; a won level lifts it to MAX_SIZE.
-        float maxSize = Util.IsPhone() ? 6f : MAX_SMARTCAM_SIZE;
+        float maxSize = Util.IsPhone() ? MAX_SMARTCAM_SIZE_PHONE : MAX_SMARTCAM_SIZE;
 
         if (maxSmartCamSizeOverridePhone > 0 && Util.IsPhone())
         {
@@ -964,6 +962,6 @@ public class CameraController : LittleMissBehaviour
 
     public static float GetAspectRatio()
     {
-        return (float)Screen.width / (float)Screen.height;
+        return (float)Screen.width / Screen.height;
     }
 }
